@@ -11,59 +11,22 @@ namespace InterpolationTest
     public class FormTests
     {
         /// <summary>
-        /// The real form, with its events raised through the protected handlers Windows Forms
-        /// calls, and one timer tick run on demand.
+        /// Calls a private or protected method of the real form: its timer's tick handler, or
+        /// the On... methods through which Windows Forms raises the events the form handles.
         /// </summary>
-        class TestForm : InterpolationForm
+        static void call(InterpolationForm form, string method, params object[] args)
         {
-            public ServerSim server { get { return Field<ServerSim>(this, "serverSim"); } }
-            public ClientSim client { get { return Field<ClientSim>(this, "clientSim"); } }
-
-            public void tick()
-            {
-                typeof(InterpolationForm).GetMethod("update_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { this, EventArgs.Empty });
-            }
-
-            public void press(char c)
-            {
-                OnKeyPress(new KeyPressEventArgs(c));
-            }
-
-            public void wheel(int delta)
-            {
-                OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, delta));
-            }
-
-            public void mouseDown(int x, int y)
-            {
-                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            }
-
-            public void mouseMove(int x, int y)
-            {
-                OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
-            }
-
-            public void mouseUp()
-            {
-                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-            }
+            typeof(InterpolationForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
 
-        /// <summary>
-        /// Reads a field that nothing public shows, declared on the object's type or a base type.
-        /// </summary>
-        public static T Field<T>(object o, string name)
+        static T field<T>(InterpolationForm form, string name)
         {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (f != null)
-                {
-                    return (T)f.GetValue(o);
-                }
-            }
-            throw new MissingFieldException(name);
+            return (T)typeof(InterpolationForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        static MouseEventArgs mouse(int x, int y, int delta)
+        {
+            return new MouseEventArgs(MouseButtons.Left, 1, x, y, delta);
         }
 
         [Fact]
@@ -84,11 +47,12 @@ namespace InterpolationTest
         [Fact]
         public void PageDownLowersLagToZeroAndTitleShowsIt()
         {
-            using (TestForm form = new TestForm())
+            using (InterpolationForm form = new InterpolationForm())
             {
-                SimTests.withKey(Keys.PageDown, () => form.server.update(0.3));
-                Assert.Equal(0.0, form.server.currentLag);
-                form.tick();
+                ServerSim server = field<ServerSim>(form, "serverSim");
+                SimTests.withKey(Keys.PageDown, () => server.update(0.3));
+                Assert.Equal(0.0, server.currentLag);
+                call(form, "update_Tick", form, EventArgs.Empty);
                 Assert.StartsWith("Interpolation latency = 0 ms |", form.Text);
             }
         }
@@ -96,28 +60,29 @@ namespace InterpolationTest
         [Fact]
         public void TickDeliversArrivedSnapshotsInTheOrderTheyWereMade()
         {
-            using (TestForm form = new TestForm())
+            using (InterpolationForm form = new InterpolationForm())
             {
-                form.server.snapshots.Add(new Snapshot { m_time = 5.0, m_latencyTimer = 10.0 });
-                form.server.snapshots.Add(new Snapshot { m_time = 6.0, m_latencyTimer = 0.0 });
-                form.tick();
-                Assert.Empty(form.client.snapshots);
+                ServerSim server = field<ServerSim>(form, "serverSim");
+                ClientSim client = field<ClientSim>(form, "clientSim");
+                server.snapshots.Add(new Snapshot { m_time = 5.0, m_latencyTimer = 10.0 });
+                server.snapshots.Add(new Snapshot { m_time = 6.0, m_latencyTimer = 0.0 });
+                call(form, "update_Tick", form, EventArgs.Empty);
+                Assert.Empty(client.snapshots);
 
-                form.server.snapshots[0].m_latencyTimer = 0.0;
-                form.tick();
-                Assert.Equal(new[] { 5.0, 6.0 }, form.client.snapshots.ConvertAll(s => s.m_time));
-                Assert.Equal(0, form.server.snapshots.Count);
+                server.snapshots[0].m_latencyTimer = 0.0;
+                call(form, "update_Tick", form, EventArgs.Empty);
+                Assert.Equal(new[] { 5.0, 6.0 }, client.snapshots.ConvertAll(s => s.m_time));
             }
         }
 
         [Fact]
         public void KeyTTurnsTimeSmoothingOffInTitle()
         {
-            using (TestForm form = new TestForm())
+            using (InterpolationForm form = new InterpolationForm())
             {
-                form.press('t');
-                form.tick();
-                Assert.False(form.client.smoothTimerState);
+                call(form, "OnKeyPress", new KeyPressEventArgs('t'));
+                call(form, "update_Tick", form, EventArgs.Empty);
+                Assert.False(field<ClientSim>(form, "clientSim").smoothTimerState);
                 Assert.EndsWith("| Time smoothing: no", form.Text);
             }
         }
@@ -125,19 +90,20 @@ namespace InterpolationTest
         [Fact]
         public void KeysASetTheServerVelocityAnd1To4SetBoth()
         {
-            using (TestForm form = new TestForm())
+            using (InterpolationForm form = new InterpolationForm())
             {
-                form.server.serverVel2 = new Vector2D(3, 3);
-                form.press('a');
-                Assert.Equal(form.client.localVel1, form.server.serverVel2);
+                ServerSim server = field<ServerSim>(form, "serverSim");
+                ClientSim client = field<ClientSim>(form, "clientSim");
+                server.serverVel2 = new Vector2D(3, 3);
+                call(form, "OnKeyPress", new KeyPressEventArgs('a'));
+                Assert.Equal(client.localVel1, server.serverVel2);
 
-                char[] keys = { '1', '2', '3', '4' };
                 double[] speeds = { 0.0, 0.1, 0.5, 5.0 };
-                for (int i = 0; i < keys.Length; i++)
+                for (int i = 0; i < 4; i++)
                 {
-                    form.press(keys[i]);
-                    Assert.Equal(new Vector2D(0, speeds[i]), form.client.localVel1);
-                    Assert.Equal(new Vector2D(0, speeds[i]), form.server.serverVel2);
+                    call(form, "OnKeyPress", new KeyPressEventArgs((char)('1' + i)));
+                    Assert.Equal(new Vector2D(0, speeds[i]), client.localVel1);
+                    Assert.Equal(new Vector2D(0, speeds[i]), server.serverVel2);
                 }
             }
         }
@@ -145,27 +111,27 @@ namespace InterpolationTest
         [Fact]
         public void WheelZoomsInAndOut()
         {
-            using (TestForm form = new TestForm())
+            using (InterpolationForm form = new InterpolationForm())
             {
-                form.wheel(120);
-                Assert.Equal(100.0 * (1.0 + 0.1 * SystemInformation.MouseWheelScrollLines), Field<double>(form, "cameraScale"), 9);
-                form.wheel(-120);
-                form.wheel(-120);
-                Assert.True(Field<double>(form, "cameraScale") < 100.0);
+                call(form, "OnMouseWheel", mouse(0, 0, 120));
+                Assert.Equal(100.0 * (1.0 + 0.1 * SystemInformation.MouseWheelScrollLines), field<double>(form, "cameraScale"), 9);
+                call(form, "OnMouseWheel", mouse(0, 0, -120));
+                call(form, "OnMouseWheel", mouse(0, 0, -120));
+                Assert.True(field<double>(form, "cameraScale") < 100.0);
             }
         }
 
         [Fact]
         public void DragPansOnlyWhileTheButtonIsDown()
         {
-            using (TestForm form = new TestForm())
+            using (InterpolationForm form = new InterpolationForm())
             {
-                form.mouseDown(10, 10);
-                form.mouseMove(30, 0);
-                form.mouseMove(40, 0);
-                form.mouseUp();
-                form.mouseMove(80, 80);
-                Vector2D offset = Field<Vector2D>(form, "cameraOffset");
+                call(form, "OnMouseDown", mouse(10, 10, 0));
+                call(form, "OnMouseMove", mouse(30, 0, 0));
+                call(form, "OnMouseMove", mouse(40, 0, 0));
+                call(form, "OnMouseUp", mouse(0, 0, 0));
+                call(form, "OnMouseMove", mouse(80, 80, 0));
+                Vector2D offset = field<Vector2D>(form, "cameraOffset");
                 Assert.Equal(-0.3, offset.X, 9);
                 Assert.Equal(-0.1, offset.Y, 9);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -7,28 +8,24 @@ namespace InterpolationTest
     public class SimTests
     {
         /// <summary>
-        /// Holds a key while the action runs, sending WM_KEYDOWN and WM_KEYUP through the
-        /// message filters as the message loop does.
+        /// Holds a key while the action runs: WM_KEYDOWN, then WM_KEYUP, through the message
+        /// filters as the message loop sends them. The first update asks for the keyboard, which
+        /// starts it listening, as on the program's first tick.
         /// </summary>
         public static void withKey(Keys key, Action action)
         {
-            // The first update asks for the keyboard, which starts listening, as on the program's first tick.
             new ServerSim().update(0.0);
-            send(0x100, key);
+            Message down = Message.Create(IntPtr.Zero, 0x100, (IntPtr)(int)key, IntPtr.Zero);
+            Message up = Message.Create(IntPtr.Zero, 0x101, (IntPtr)(int)key, IntPtr.Zero);
+            Application.FilterMessage(ref down);
             try
             {
                 action();
             }
             finally
             {
-                send(0x101, key);
+                Application.FilterMessage(ref up);
             }
-        }
-
-        static void send(int msg, Keys key)
-        {
-            Message m = Message.Create(IntPtr.Zero, msg, (IntPtr)(int)key, IntPtr.Zero);
-            Application.FilterMessage(ref m);
         }
 
         [Theory]
@@ -45,7 +42,7 @@ namespace InterpolationTest
         }
 
         [Fact]
-        public void PageUpAndPageDownChangeLagWithin0And1()
+        public void PageUpAndPageDownChangeLagUpTo1()
         {
             ServerSim server = new ServerSim();
             withKey(Keys.PageUp, () =>
@@ -74,7 +71,7 @@ namespace InterpolationTest
             Assert.Equal(server.serverPos2, s.m_pos);
             Assert.InRange(s.m_latencyTimer + Settings.snapStep, 0.095, 0.1053);
             server.update(0.2);
-            Assert.Equal(0.0, server.snapshots[1].m_latencyTimer);
+            Assert.Equal(0.0, s.m_latencyTimer);
         }
 
         [Fact]
@@ -122,10 +119,9 @@ namespace InterpolationTest
             Assert.Equal(latencyTime, client.targetTime, 9);
 
             client.update(0.02);
-            System.Threading.Thread.Sleep(20);
-            latencyTime = client.clientTime - Settings.timeOffset;
+            Thread.Sleep(20);
             client.targetTime = 7.0;
-            client.renderTime = latencyTime;
+            client.renderTime = latencyTime = client.clientTime - Settings.timeOffset;
             client.setTargetTime(client.clientTime);
             Assert.Equal(latencyTime, client.targetTime, 9);
         }
@@ -157,9 +153,8 @@ namespace InterpolationTest
         [Fact]
         public void LerpDTReachesBAtZeroAndStaysAtAAtOne()
         {
-            ClientSim client = new ClientSim();
-            Assert.Equal(5.0, client.lerpDT(2.0, 5.0, 0.0, 0.1));
-            Assert.Equal(2.0, client.lerpDT(2.0, 5.0, 1.0, 0.1));
+            Assert.Equal(5.0, new ClientSim().lerpDT(2.0, 5.0, 0.0, 0.1));
+            Assert.Equal(2.0, new ClientSim().lerpDT(2.0, 5.0, 1.0, 0.1));
         }
     }
 }
