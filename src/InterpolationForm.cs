@@ -131,7 +131,7 @@ namespace InterpolationTest
             }
 
             // Draw client snapshots
-            for (int i = 0; i < clientSim.snapshots.Count - 1; i++)
+            for (int i = 0; i < clientSim.snapshots.Count; i++)
             {
                 Snapshot s = clientSim.snapshots[i];
                 Vector2D pos = worldToScreen(s.m_pos);
@@ -140,7 +140,7 @@ namespace InterpolationTest
             }
 
             // Draw server snapshots
-            for (int i = 0; i < serverSim.snapshots.Count - 1; i++)
+            for (int i = 0; i < serverSim.snapshots.Count; i++)
             {
                 Snapshot s = serverSim.snapshots[i];
                 Vector2D pos = worldToScreen(s.m_pos);

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -72,6 +73,22 @@ namespace InterpolationTest
                 server.snapshots[0].m_latencyTimer = 0.0;
                 call(form, "update_Tick", form, EventArgs.Empty);
                 Assert.Equal(new[] { 5.0, 6.0 }, client.snapshots.ConvertAll(s => s.m_time));
+            }
+        }
+
+        [Fact]
+        public void PaintDrawsALoneClientAndServerSnapshot()
+        {
+            using (InterpolationForm form = new InterpolationForm())
+            using (Bitmap bitmap = new Bitmap(form.Width, form.Height))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                field<ClientSim>(form, "clientSim").snapshots.Add(new Snapshot { m_pos = new Vector2D(0.5, 0.5) });
+                field<ServerSim>(form, "serverSim").snapshots.Add(new Snapshot { m_pos = new Vector2D(-0.5, 0.5) });
+                call(form, "OnPaint", new PaintEventArgs(g, form.ClientRectangle));
+                int x = (form.Width - 16) / 2, y = (form.Height - 16) / 2 - 50;
+                Assert.Equal(Color.Gray.ToArgb(), bitmap.GetPixel(x + 48, y).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(x - 52, y).ToArgb());
             }
         }
 
