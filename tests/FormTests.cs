@@ -12,12 +12,13 @@ namespace InterpolationTest
     public class FormTests
     {
         /// <summary>
-        /// Calls a private or protected method of the real form: its timer's tick handler, or
-        /// the On... methods through which Windows Forms raises the events the form handles.
+        /// Calls a private or protected method of the real form: its timer's tick handler, its
+        /// world-to-screen mapping, or the On... methods through which Windows Forms raises the
+        /// events the form handles.
         /// </summary>
-        static void call(InterpolationForm form, string method, params object[] args)
+        static object call(InterpolationForm form, string method, params object[] args)
         {
-            typeof(InterpolationForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+            return typeof(InterpolationForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
 
         static T field<T>(InterpolationForm form, string name)
@@ -86,9 +87,10 @@ namespace InterpolationTest
                 field<ClientSim>(form, "clientSim").snapshots.Add(new Snapshot { m_pos = new Vector2D(0.5, 0.5) });
                 field<ServerSim>(form, "serverSim").snapshots.Add(new Snapshot { m_pos = new Vector2D(-0.5, 0.5) });
                 call(form, "OnPaint", new PaintEventArgs(g, form.ClientRectangle));
-                int x = (form.Width - 16) / 2, y = (form.Height - 16) / 2 - 50;
-                Assert.Equal(Color.Gray.ToArgb(), bitmap.GetPixel(x + 48, y).ToArgb());
-                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(x - 52, y).ToArgb());
+                Vector2D client = (Vector2D)call(form, "worldToScreen", new Vector2D(0.5, 0.5));
+                Vector2D server = (Vector2D)call(form, "worldToScreen", new Vector2D(-0.5, 0.5));
+                Assert.Equal(Color.Gray.ToArgb(), bitmap.GetPixel((int)client.X - 2, (int)client.Y).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel((int)server.X - 2, (int)server.Y).ToArgb());
             }
         }
 
