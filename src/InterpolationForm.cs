@@ -56,7 +56,7 @@ namespace InterpolationTest
 
             // Converts to seconds. The Stopwatch restarts right after the read, so each tick
             // measures only its own interval.
-            double elapsed = ((double)sw.Elapsed.TotalMilliseconds / 1000.0f);
+            double elapsed = sw.Elapsed.TotalMilliseconds / 1000.0f;
             sw.Restart();
 
             // The server updates first, so a snapshot made this tick still carries its full
